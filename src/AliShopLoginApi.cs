@@ -15,8 +15,8 @@ namespace JSON.GTA.MsOrderAPI
     /// </summary>
     public class AliShopLoginApi : IMsShopLoginApi
     {
-        private const string CLIENT_ID = "YOUR_CLIENT_ID";
-        private const string CLIENT_SECRET = "YOUR_CLIENT_SECRET";
+        internal const string CLIENT_ID = "YOUR_CLIENT_ID";
+        internal const string CLIENT_SECRET = "YOUR_CLIENT_SECRET";
 
         public void OpenAuthorizeUrl()
         {
@@ -30,7 +30,7 @@ namespace JSON.GTA.MsOrderAPI
 
         public MsShop Authorize(string authorizeCode)
         {
-            HttpWebRequest request = WebRequest.Create("https://gw.api.alibaba.com/openapi/http/1/system.oauth2/getToken/" + CLIENT_ID) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(SmtApiHelper.GatewayUrl + "http/1/system.oauth2/getToken/" + CLIENT_ID) as HttpWebRequest;
             request.Method = "POST";
             request.ContentType = "application/x-www-form-urlencoded";
             // Placeholders are numbered out of order: {3} is the callback URL and {2} the
