@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+using JSON.GTA.API.Contract;
+using SmtGateway;
+using Xunit;
+
+namespace JSON.GTA.MsOrderAPI.Tests
+{
+    /// <summary>
+    /// Starts the gateway stand-in in-process on a free port and points the library at it.
+    /// </summary>
+    public class GatewayFixture : IDisposable
+    {
+        public const string SellerCode = "code-cn1001shop";
+        public const string SellerWithoutAgreementCode = "code-cn2002shop";
+
+        public GatewayFixture()
+        {
+            Server = new GatewayServer(Path.Combine(AppContext.BaseDirectory, "data.json"));
+            Server.Start(0);
+            SmtApiHelper.GatewayUrl = Server.GatewayUrl;
+        }
+
+        public GatewayServer Server { get; private set; }
+
+        public MsShop SignIn(string code = SellerCode)
+        {
+            return new AliShopLoginApi().Authorize(code);
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+        }
+    }
+
+    [CollectionDefinition("Gateway")]
+    public class GatewayCollection : ICollectionFixture<GatewayFixture>
+    {
+    }
+}
