@@ -35,6 +35,7 @@ namespace SmtGateway
             data = JObject.Parse(File.ReadAllText(dataPath));
             apis = new Dictionary<string, Func<JObject, NameValueCollection, byte[], JObject>>();
             AddOrderCalls();
+            AddLogisticsCalls();
         }
 
         public int Port { get; private set; }
