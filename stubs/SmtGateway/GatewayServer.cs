@@ -36,6 +36,7 @@ namespace SmtGateway
             apis = new Dictionary<string, Func<JObject, NameValueCollection, byte[], JObject>>();
             AddOrderCalls();
             AddLogisticsCalls();
+            AddMessageCalls();
         }
 
         public int Port { get; private set; }
@@ -123,6 +124,13 @@ namespace SmtGateway
             if ((request.ContentType ?? string.Empty).StartsWith("application/x-www-form-urlencoded"))
             {
                 parameters.Add(HttpUtility.ParseQueryString(Encoding.UTF8.GetString(body)));
+            }
+            if (path.StartsWith(ImagePrefix))
+            {
+                string contentType;
+                var image = Image(path, out contentType);
+                Reply(context, 200, contentType, image);
+                return;
             }
             if (path.StartsWith(TokenPrefix) && request.HttpMethod == "POST")
             {
