@@ -42,9 +42,14 @@ namespace JSON.GTA.Utilities
                 {
                     throw new ArgumentException("无法识别的图片数据。", "datas");
                 }
-                var format = fileType == FileType.Png ? SKEncodedImageFormat.Png
-                    : fileType == FileType.Gif ? SKEncodedImageFormat.Gif : SKEncodedImageFormat.Jpeg;
-                using (var data = fileType == FileType.Unknown ? null : bitmap.Encode(format, 100))
+                var format = fileType switch
+                {
+                    FileType.Jpg => SKEncodedImageFormat.Jpeg,
+                    FileType.Png => SKEncodedImageFormat.Png,
+                    FileType.Gif => SKEncodedImageFormat.Gif,
+                    _ => throw new NotSupportedException("无法转换为" + fileType + "格式。")
+                };
+                using (var data = bitmap.Encode(format, 100))
                 {
                     if (data == null)
                     {
