@@ -28,11 +28,12 @@ namespace SmtGateway
 
         private JObject FindOrderListQuery(JObject seller, NameValueCollection p)
         {
+            var start = p["createDateStart"] == null ? DateTime.MinValue : ParseListDate(p["createDateStart"]);
+            var end = p["createDateEnd"] == null ? DateTime.MaxValue : ParseListDate(p["createDateEnd"]);
             var orders = data["orders"].Children<JObject>()
                 .Where(o => o.Value<string>("seller") == seller.Value<string>("loginId"))
                 .Where(o => p["orderStatus"] == null || o.Value<string>("orderStatus") == p["orderStatus"])
-                .Where(o => p["createDateStart"] == null || CreateTime(o) >= ParseListDate(p["createDateStart"]))
-                .Where(o => p["createDateEnd"] == null || CreateTime(o) <= ParseListDate(p["createDateEnd"]))
+                .Where(o => CreateTime(o) >= start && CreateTime(o) <= end)
                 .OrderByDescending(CreateTime)
                 .ToList();
             int page = int.Parse(p["page"] ?? "1");
