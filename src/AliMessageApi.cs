@@ -424,11 +424,16 @@ namespace JSON.GTA.MsOrderAPI
                             errorMessage = "系统未知异常。";
                             break;
                         // On this code the image is downloaded again and force-converted to JPEG,
-                        // then the upload is retried. This path does not increase tryCount, so
-                        // repeated 08110006 responses keep looping.
+                        // then the upload is retried. This path counts in tryCount, so the third
+                        // 08110006 response is thrown with its own message.
                         case "08110006":
-                            datas = ImageUtility.ConvertImageFormatTo(ImageUtility.DownloadImage(imageURL), FileType.Jpg, true);
-                            continue;
+                            if (++tryCount < 3)
+                            {
+                                datas = ImageUtility.ConvertImageFormatTo(ImageUtility.DownloadImage(imageURL), FileType.Jpg, true);
+                                continue;
+                            }
+                            errorMessage = exception.ErrorMessage;
+                            break;
                         default:
                             errorMessage = exception.ErrorMessage;
                             break;

@@ -14,6 +14,11 @@ namespace SmtGateway
     {
         private const string ImagePrefix = "/images/";
 
+        /// <summary>
+        /// The most bytes a temporary image may have.
+        /// </summary>
+        private const int MaxImageBytes = 1 << 20;
+
         private readonly List<JObject> messages = new List<JObject>();
         private readonly Dictionary<string, byte[]> images = new Dictionary<string, byte[]>();
 
@@ -91,7 +96,8 @@ namespace SmtGateway
         }
 
         /// <summary>
-        /// Stores a JPEG, PNG or GIF body under srcFileName and answers its URL.
+        /// Stores a JPEG, PNG or GIF body of at most MaxImageBytes under srcFileName and answers its
+        /// URL.
         /// </summary>
         private JObject UploadTempImage(NameValueCollection p, byte[] body)
         {
@@ -102,6 +108,10 @@ namespace SmtGateway
             if (ImageType(body) == null)
             {
                 throw new GatewayError("08400001", "only jpg, png and gif images are accepted");
+            }
+            if (body.Length > MaxImageBytes)
+            {
+                throw new GatewayError("08110006", "the image is larger than " + MaxImageBytes + " bytes");
             }
             images[p["srcFileName"]] = body;
             return new JObject { ["success"] = true, ["url"] = BaseUrl + ImagePrefix.Substring(1) + Uri.EscapeDataString(p["srcFileName"]) };

@@ -28,6 +28,16 @@ namespace JSON.GTA.MsOrderAPI.Tests
             return new AliShopLoginApi().Authorize(code);
         }
 
+        /// <summary>
+        /// Writes the content to a temporary file and gives its file URL.
+        /// </summary>
+        public static string FileUrl(byte[] content)
+        {
+            var path = Path.GetTempFileName();
+            File.WriteAllBytes(path, content);
+            return new Uri(path).AbsoluteUri;
+        }
+
         public void Dispose()
         {
             Server.Dispose();

@@ -86,11 +86,11 @@ namespace JSON.GTA.MsOrderAPI.Tests
                 bitmap.Erase(SKColors.Red);
                 png = bitmap.Encode(SKEncodedImageFormat.Png, 100).ToArray();
             }
-            var pngUrl = api.UploadTempImage(shop, FileUrl(png), "photo");
+            var pngUrl = api.UploadTempImage(shop, GatewayFixture.FileUrl(png), "photo");
             Assert.EndsWith("/images/photo.jpg", pngUrl);
             Assert.Equal(png, ImageUtility.DownloadImage(pngUrl));
 
-            var jpeg = ImageUtility.DownloadImage(api.UploadTempImage(shop, FileUrl(Bmp()), "scan"));
+            var jpeg = ImageUtility.DownloadImage(api.UploadTempImage(shop, GatewayFixture.FileUrl(Bmp()), "scan"));
             Assert.Equal(FileType.Jpg, FileUtility.GetFileType(jpeg));
             using (var decoded = SKBitmap.Decode(jpeg))
             {
@@ -99,11 +99,29 @@ namespace JSON.GTA.MsOrderAPI.Tests
             }
         }
 
-        private static string FileUrl(byte[] content)
+        [Fact]
+        public void UploadTempImageSendsATooLargeImageAgainAsJpegAndGivesUpWhenItStaysTooLarge()
         {
-            var path = Path.GetTempFileName();
-            File.WriteAllBytes(path, content);
-            return new Uri(path).AbsoluteUri;
+            var shop = gateway.SignIn();
+
+            var jpeg = ImageUtility.DownloadImage(api.UploadTempImage(shop, GatewayFixture.FileUrl(NoisePng(700)), "detailed"));
+            Assert.Equal(FileType.Jpg, FileUtility.GetFileType(jpeg));
+            var tooLarge = Assert.Throws<AliApiException>(() => api.UploadTempImage(shop, GatewayFixture.FileUrl(NoisePng(1000)), "huge"));
+            Assert.Equal("08110006", tooLarge.ErrorCode);
+            Assert.Equal("api.uploadTempImage", tooLarge.ApiName);
+        }
+
+        /// <summary>
+        /// A square PNG of random pixels, which neither PNG nor JPEG can pack small.
+        /// </summary>
+        private static byte[] NoisePng(int size)
+        {
+            var random = new Random(size);
+            using (var bitmap = new SKBitmap(size, size))
+            {
+                bitmap.Pixels = Enumerable.Range(0, size * size).Select(i => new SKColor((uint)random.Next() | 0xFF000000)).ToArray();
+                return bitmap.Encode(SKEncodedImageFormat.Png, 100).ToArray();
+            }
         }
 
         /// <summary>
