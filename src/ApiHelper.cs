@@ -121,9 +121,13 @@ namespace JSON.GTA.MsOrderAPI
             catch (UnauthorizedException)
             {
                 // After a 401 the token is cleared, so the recursive call goes through the login
-                // step above and retries with a new token.
+                // step above and retries with a new token, at most retryCount times.
+                if (retryCount <= 0)
+                {
+                    throw;
+                }
                 currentShop.SAccessToken = string.Empty;
-                return DownloadString(currentShop, methodName, parameters, retryCount);//递归调用一次，然后重新取AccessToken.
+                return DownloadString(currentShop, methodName, parameters, retryCount - 1);//递归调用一次，然后重新取AccessToken.
             }
         }
 
@@ -207,8 +211,12 @@ namespace JSON.GTA.MsOrderAPI
             }
             catch (UnauthorizedException)
             {
+                if (retryCount <= 0)
+                {
+                    throw;
+                }
                 currentShop.SAccessToken = string.Empty;
-                return SmtUploadData(currentShop, methodName, parameters, datas, retryCount);//递归调用一次，然后重新取AccessToken.
+                return SmtUploadData(currentShop, methodName, parameters, datas, retryCount - 1);//递归调用一次，然后重新取AccessToken.
             }
         }
 
@@ -242,8 +250,12 @@ namespace JSON.GTA.MsOrderAPI
             }
             catch (UnauthorizedException)
             {
+                if (retryCount <= 0)
+                {
+                    throw;
+                }
                 currentShop.SAccessToken = string.Empty;
-                return SmtUploadData(currentShop, methodName, parameters, retryCount); //递归调用一次，然后重新取AccessToken.
+                return SmtUploadData(currentShop, methodName, parameters, retryCount - 1); //递归调用一次，然后重新取AccessToken.
             }
         }
 

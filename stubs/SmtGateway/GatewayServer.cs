@@ -27,6 +27,7 @@ namespace SmtGateway
         private readonly JObject data;
         private readonly HttpListener listener = new HttpListener();
         private readonly Dictionary<string, JObject> accessTokens = new Dictionary<string, JObject>();
+        private readonly Dictionary<string, DateTime> accessTokenExpiries = new Dictionary<string, DateTime>();
         private readonly Dictionary<string, JObject> refreshTokens = new Dictionary<string, JObject>();
         private readonly Dictionary<string, Func<JObject, NameValueCollection, byte[], JObject>> apis;
 
@@ -40,6 +41,11 @@ namespace SmtGateway
         }
 
         public int Port { get; private set; }
+
+        /// <summary>
+        /// How long an access token is accepted after it is issued.
+        /// </summary>
+        public TimeSpan AccessTokenLifetime { get; set; } = TimeSpan.FromSeconds(36000);
 
         public string BaseUrl
         {
@@ -143,7 +149,7 @@ namespace SmtGateway
             }
             string apiName = path.Substring(ApiPrefix.Length).Split('/')[0];
             JObject seller;
-            if (!accessTokens.TryGetValue(parameters["access_token"] ?? string.Empty, out seller))
+            if (!accessTokens.TryGetValue(parameters["access_token"] ?? string.Empty, out seller) || accessTokenExpiries[parameters["access_token"]] <= DateTime.UtcNow)
             {
                 throw new GatewayError(401, "401", "access_token is unknown or expired");
             }
@@ -175,12 +181,12 @@ namespace SmtGateway
                     ["access_token"] = NewToken(seller),
                     ["refresh_token"] = refreshToken,
                     ["resource_owner"] = seller["loginId"],
-                    ["expires_in"] = 36000
+                    ["expires_in"] = (long)AccessTokenLifetime.TotalSeconds
                 };
             }
             if (form["grant_type"] == "refresh_token" && refreshTokens.TryGetValue(form["refresh_token"] ?? string.Empty, out seller))
             {
-                return new JObject { ["access_token"] = NewToken(seller), ["resource_owner"] = seller["loginId"], ["expires_in"] = 36000 };
+                return new JObject { ["access_token"] = NewToken(seller), ["resource_owner"] = seller["loginId"], ["expires_in"] = (long)AccessTokenLifetime.TotalSeconds };
             }
             throw new GatewayError(400, "invalid_grant", "refresh token is unknown");
         }
@@ -191,6 +197,7 @@ namespace SmtGateway
             if (seller != null)
             {
                 accessTokens[token] = seller;
+                accessTokenExpiries[token] = DateTime.UtcNow + AccessTokenLifetime;
             }
             return token;
         }

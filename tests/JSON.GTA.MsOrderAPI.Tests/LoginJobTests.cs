@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Text;
 using System.Threading;
 using JSON.GTA.API.Contract;
 using JSON.GTA.Entity;
@@ -79,6 +80,23 @@ namespace JSON.GTA.MsOrderAPI.Tests
             Assert.Throws<UnauthorizedException>(() => api.QueryAccountLevel(new MsShop(), "ru_ivan"));
             Assert.Throws<UnauthorizedException>(() => api.QueryAccountLevel(new MsShop { SAccessToken = "rejected" }, "ru_ivan"));
             Assert.Throws<UnauthorizedException>(() => api.QueryAccountLevel(new MsShop { SAccessToken = "rejected", SRefreshToken = "unknown" }, "ru_ivan"));
+        }
+
+        [Fact]
+        public void WhenEveryRenewedTokenIsRejectedTooTheCallsEndUnauthorized()
+        {
+            gateway.Server.AccessTokenLifetime = TimeSpan.Zero;
+            try
+            {
+                var shop = gateway.SignIn();
+                Assert.Throws<UnauthorizedException>(() => new MsOrderApi().QueryAccountLevel(shop, "ru_ivan"));
+                Assert.Throws<UnauthorizedException>(() => AliMessageApi.Current.AddMessage(shop, new MsMessageCondition { BuyerId = "ru_ivan", Content = "hello" }));
+                Assert.Throws<UnauthorizedException>(() => AliMessageApi.Current.UploadTempImage(shop, GatewayFixture.FileUrl(Encoding.ASCII.GetBytes("GIF89a")), "tiny"));
+            }
+            finally
+            {
+                gateway.Server.AccessTokenLifetime = TimeSpan.FromSeconds(36000);
+            }
         }
     }
 }
