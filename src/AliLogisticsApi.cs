@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using JSON.GTA.Exceptions;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Collections.Generic;
@@ -43,7 +44,7 @@ namespace JSON.GTA.MsOrderAPI
             param["orderId"] = orderId.ToString();
             if (goodsWeight.HasValue)
             {
-                param["goodsWeight"] = goodsWeight.ToString();
+                param["goodsWeight"] = goodsWeight.Value.ToString(CultureInfo.InvariantCulture);
             }
             if (goodsLength.HasValue)
             {
@@ -322,15 +323,15 @@ namespace JSON.GTA.MsOrderAPI
                 jsonStr.AppendFormat("\"isOnlyBattery\":{0},", product.IsOnlyBattery ? 1 : 0);
 
                 // The declared amount keeps at most 2 decimals and the weight at most 3: 12.345
-                // becomes 12.35 and 0.1234 becomes 0.123. Both use the current culture's number
-                // format.
-                jsonStr.AppendFormat("\"productDeclareAmount\":{0:0.##},", product.ProductDeclareAmount);
+                // becomes 12.35 and 0.1234 becomes 0.123. Both are written with a decimal point,
+                // whatever the current culture.
+                jsonStr.AppendFormat(CultureInfo.InvariantCulture, "\"productDeclareAmount\":{0:0.##},", product.ProductDeclareAmount);
                 // A productId is sent only for products that belong to the current order. Any
                 // other product sends 0.
                 jsonStr.AppendFormat("\"productId\":{0},", product.IsCurrentOrder ? product.ProductId : 0);
                 jsonStr.AppendFormat("\"productNum\":{0},", product.ProductNum);
                 jsonStr.AppendFormat("\"hsCode\":\"{0}\",", product.HsCode);
-                jsonStr.AppendFormat("\"productWeight\":{0:0.###}", product.ProductWeight);
+                jsonStr.AppendFormat(CultureInfo.InvariantCulture, "\"productWeight\":{0:0.###}", product.ProductWeight);
                 jsonStr.Append("}");
                 // A comma is written after every item except the last, so there is never a
                 // trailing comma.

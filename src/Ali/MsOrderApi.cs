@@ -165,9 +165,8 @@ namespace JSON.GTA.MsOrderAPI.Ali
             
             //物流费用
             var jlogisticsAmount = jObject["logisticsAmount"] as JObject;
-            // Amounts are parsed with the current culture's number format; a missing amount counts
-            // as 0.
-            orderLists.LogisticsAmount = double.Parse(ApiHelper.ToValue(jlogisticsAmount["amount"], "0"));
+            // Amounts are read in the invariant number format; a missing amount counts as 0.
+            orderLists.LogisticsAmount = jlogisticsAmount.Value<double>("amount");
             
             if (jObject["logisticInfoList"] != null)
             {
@@ -205,11 +204,11 @@ namespace JSON.GTA.MsOrderAPI.Ali
 
             //订单总金额
             var jorderAmount = jObject["orderAmount"] as JObject;
-            orderLists.OrderAmount = double.Parse(ApiHelper.ToValue(jorderAmount["amount"], "0"));
+            orderLists.OrderAmount = jorderAmount.Value<double>("amount");
 
             //初始的订单总金额
             var jinitOderAmount = jObject["initOderAmount"] as JObject;
-            orderLists.InitOrderAmount = double.Parse(ApiHelper.ToValue(jinitOderAmount["amount"], "0"));
+            orderLists.InitOrderAmount = jinitOderAmount.Value<double>("amount");
 
             List<MsOrderProductInfo> productList = new List<MsOrderProductInfo>();
             var jproductList = jObject["childOrderList"] as JArray;
@@ -237,7 +236,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
 
                 //商品单价
                 var jproductPrice = jproductList[i]["productPrice"] as JObject;
-                oneproduct.ProductPrice = double.Parse(ApiHelper.ToValue(jproductPrice["amount"], "0"));
+                oneproduct.ProductPrice = jproductPrice.Value<double>("amount");
 
                 oneproduct.ProductStandard = ApiHelper.ToValue(jproductList[i]["productStandard"], null);
                 oneproduct.ProductUnit = ApiHelper.ToValue(jproductList[i]["productUnit"], null);
@@ -252,7 +251,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
             // The loan amount is only read when the currency field is itself an object.
             if (jloanInfo["currency"] is JObject)
             {
-                    orderLists.LoanAmount = double.Parse(ApiHelper.ToValue(jloanInfo["amount"], "0"));;
+                    orderLists.LoanAmount = jloanInfo.Value<double>("amount");;
             }
             MsOrderStatus orderStatus;
             if (Enum.TryParse(jObject["orderStatus"].ToString(), out orderStatus))
@@ -398,7 +397,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
             msOrderInfo.IssueStatus = IssueStatusConverter(jsonOrderObj.Value<string>("issueStatus"));
 
             var jpayAmount = jsonOrderObj["payAmount"] as JObject;
-            msOrderInfo.PayAmount = double.Parse(ApiHelper.ToValue(jpayAmount["amount"], "0"));
+            msOrderInfo.PayAmount = jpayAmount.Value<double>("amount");
 
             msOrderInfo.CreateTime = DateTime.ParseExact(jsonOrderObj["gmtCreate"].ToString().Substring(0, 17), "yyyyMMddHHmmssfff", null);
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using JSON.GTA.API.Contract;
 using SmtGateway;
@@ -36,6 +37,23 @@ namespace JSON.GTA.MsOrderAPI.Tests
             var path = Path.GetTempFileName();
             File.WriteAllBytes(path, content);
             return new Uri(path).AbsoluteUri;
+        }
+
+        /// <summary>
+        /// Runs the action with the named culture as the current one.
+        /// </summary>
+        public static void InCulture(string name, Action action)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(name);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         public void Dispose()

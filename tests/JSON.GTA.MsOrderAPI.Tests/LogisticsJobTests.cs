@@ -100,6 +100,22 @@ namespace JSON.GTA.MsOrderAPI.Tests
         }
 
         [Fact]
+        public void DecimalsAreSentWithAPointUnderACommaDecimalCulture()
+        {
+            var shop = gateway.SignIn();
+            var order = NewWarehouseOrder(8001002, "US", "95112", 32003);
+            order.DeclareProducts[0].ProductDeclareAmount = 12.5;
+
+            GatewayFixture.InCulture("ru-RU", () =>
+            {
+                Assert.Equal("36.25", api.GetOnlineLogisticsServiceListByOrderId(8001001, shop, 0.5, null, null, null).Single().TrialResult);
+                var product = api.GetFieldInfoForPrint(shop, Create(shop, order))["declareProducts"].Single();
+                Assert.Equal(12.5, product.Value<double>("productDeclareAmount"));
+                Assert.Equal(0.2, product.Value<double>("productWeight"));
+            });
+        }
+
+        [Fact]
         public void CreateWarehouseOrderRefusals()
         {
             var noCall = new MsShop();

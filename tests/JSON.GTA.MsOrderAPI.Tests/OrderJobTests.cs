@@ -76,6 +76,21 @@ namespace JSON.GTA.MsOrderAPI.Tests
         }
 
         [Fact]
+        public void AmountsReadAlikeUnderACommaDecimalCulture()
+        {
+            var shop = gateway.SignIn();
+            uint totalPage;
+
+            GatewayFixture.InCulture("ru-RU", () =>
+            {
+                Assert.Equal(27.48, api.GetOrderList(shop, null, null, MsOrderStatus.WAIT_SELLER_SEND_GOODS, 1, out totalPage).Single().PayAmount);
+                var detail = api.GetOrderDetail(shop, 8001001);
+                Assert.Equal(new[] { 3.5, 27.48, 29.98, 9.99 }, new[] { detail.LogisticsAmount, detail.OrderAmount, detail.InitOrderAmount, detail.OrderProducts[0].ProductPrice });
+                Assert.Equal(12, api.GetOrderDetail(shop, 8001003).LoanAmount);
+            });
+        }
+
+        [Fact]
         public void GetOrderDetailOfAnUnknownOrNotOwnOrderThrowsNamingTheApi()
         {
             var shop = gateway.SignIn();
