@@ -391,7 +391,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
             var loanAmount = jsonOrderObj.Value<JObject>("loanAmount");
             if (loanAmount != null)
             {
-                msOrderInfo.LoanAmount = loanAmount.Value<double>("loanAmount");
+                msOrderInfo.LoanAmount = loanAmount.Value<double>("amount");
             }
             msOrderInfo.FrozenStatus = FrozenStatusConverter(jsonOrderObj.Value<string>("frozenStatus"));
             msOrderInfo.IssueStatus = IssueStatusConverter(jsonOrderObj.Value<string>("issueStatus"));

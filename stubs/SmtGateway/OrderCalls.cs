@@ -67,6 +67,7 @@ namespace SmtGateway
             };
             CopyIfPresent(order, "gmtPaySuccess", entry, "gmtPayTime");
             CopyIfPresent(order, "timeoutLeftTime", entry, "timeoutLeftTime");
+            CopyIfPresent(order, "loanInfo", entry, "loanAmount");
             var firstLogistics = order["logisticInfoList"] == null ? null : order["logisticInfoList"].FirstOrDefault() as JObject;
             if (firstLogistics != null)
             {

@@ -42,6 +42,7 @@ namespace JSON.GTA.MsOrderAPI.Tests
             var november = api.GetOrderList(shop, new DateTime(2026, 11, 1), new DateTime(2026, 11, 30), MsOrderStatus.全部, 1, out totalPage);
             Assert.Equal(new[] { "8001002", "8001003" }, november.Select(o => o.OrderId));
             Assert.Equal(new DateTime(2026, 11, 29, 10, 0, 0), november[0].SendGoodTime);
+            Assert.Equal(12, november[1].LoanAmount);
         }
 
         [Fact]
