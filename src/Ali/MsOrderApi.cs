@@ -140,7 +140,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
             // A missing first or last name leaves a stray space, e.g. " Smith".
             orderLists.BuyerName = ApiHelper.ToValue(buyerInfo["firstName"], null) + " " + ApiHelper.ToValue(buyerInfo["lastName"], null);
             orderLists.BuyerLoginId = ApiHelper.ToValue(buyerInfo["loginId"], null);
-            orderLists.BuyerEmail = ApiHelper.ToValue(buyerInfo["Email"], null);
+            orderLists.BuyerEmail = ApiHelper.ToValue(buyerInfo["email"], null);
             orderLists.BuyerCountry = ApiHelper.ToValue(buyerInfo["country"], null);
             // The buyer level is optional: any failure of the extra call leaves it unset instead
             // of failing the whole detail.

@@ -85,7 +85,7 @@ namespace SmtGateway
                 ["loginId"] = buyer["loginId"],
                 ["firstName"] = buyer["firstName"],
                 ["lastName"] = buyer["lastName"],
-                ["Email"] = buyer["Email"],
+                ["email"] = buyer["email"],
                 ["country"] = buyer["country"]
             };
             return order;
