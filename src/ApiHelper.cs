@@ -71,7 +71,7 @@ namespace JSON.GTA.MsOrderAPI
                 paraList.Add(string.Concat(arr));
             }
 
-            paraList.Sort();
+            paraList.Sort(StringComparer.Ordinal);
 
             string unSignString = "";
             if (!string.IsNullOrEmpty(urlPath))
