@@ -1,4 +1,5 @@
 using JSON.GTA.API.Contract;
+using JSON.GTA.Exceptions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -47,9 +48,13 @@ namespace JSON.GTA.MsOrderAPI
                 using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
                 {
                     var shop = new MsShop();
-                    // A response without refresh_token, access_token or resource_owner fails here
-                    // with a null reference rather than returning a partial shop.
+                    // A response without refresh_token, access_token or resource_owner is an
+                    // authorization failure rather than a partial shop.
                     var obj = JsonConvert.DeserializeObject(reader.ReadToEnd()) as JObject;
+                    if (obj == null || obj["refresh_token"] == null || obj["access_token"] == null || obj["resource_owner"] == null)
+                    {
+                        throw new UnauthorizedException();
+                    }
                     shop.SRefreshToken = (obj as JObject)["refresh_token"].ToString();
                     shop.SAccessToken = (obj as JObject)["access_token"].ToString();
                     shop.SIdentity = (obj as JObject)["resource_owner"].ToString();
