@@ -148,8 +148,9 @@ namespace SmtGateway
                 throw new GatewayError(404, "404", "no such path: " + path);
             }
             string apiName = path.Substring(ApiPrefix.Length).Split('/')[0];
+            string token = parameters["access_token"] ?? string.Empty;
             JObject seller;
-            if (!accessTokens.TryGetValue(parameters["access_token"] ?? string.Empty, out seller) || accessTokenExpiries[parameters["access_token"]] <= DateTime.UtcNow)
+            if (!accessTokens.TryGetValue(token, out seller) || accessTokenExpiries[token] <= DateTime.UtcNow)
             {
                 throw new GatewayError(401, "401", "access_token is unknown or expired");
             }

@@ -85,6 +85,7 @@ namespace JSON.GTA.MsOrderAPI.Tests
         [Fact]
         public void WhenEveryRenewedTokenIsRejectedTooTheCallsEndUnauthorized()
         {
+            var lifetime = gateway.Server.AccessTokenLifetime;
             gateway.Server.AccessTokenLifetime = TimeSpan.Zero;
             try
             {
@@ -95,7 +96,7 @@ namespace JSON.GTA.MsOrderAPI.Tests
             }
             finally
             {
-                gateway.Server.AccessTokenLifetime = TimeSpan.FromSeconds(36000);
+                gateway.Server.AccessTokenLifetime = lifetime;
             }
         }
     }
