@@ -85,15 +85,12 @@ namespace JSON.GTA.MsOrderAPI
                 }
                 // A failed call or an empty or missing "result" array returns an empty array, not
                 // null, so callers can enumerate the result without a null check.
-                var a = new OnlineLogisticsService[0];
-                return a;
+                return new OnlineLogisticsService[0];
             }
             catch (AliApiException ex)
             {
-                string code = ex.ErrorCode;
-                string err = ex.ErrorMessage;
                 // Rethrown with the API name, so the error shows which endpoint failed.
-                throw new AliApiException(apiName, ex.ErrorCode, err);
+                throw new AliApiException(apiName, ex.ErrorCode, ex.ErrorMessage);
             }
         }
 
@@ -124,7 +121,7 @@ namespace JSON.GTA.MsOrderAPI
                     if (senderAddressArray != null)
                     {
                         var senderAddreaa = new Address[senderAddressArray.Count];
-                        for (int i = 0; i < senderAddreaa.Count(); i++)
+                        for (int i = 0; i < senderAddreaa.Length; i++)
                         {
                             senderAddreaa[i] = GetAddress(senderAddressArray[i]);
                         }
@@ -137,7 +134,7 @@ namespace JSON.GTA.MsOrderAPI
                     if (senderAddressArray != null)
                     {
                         var senderAddreaa = new Address[senderAddressArray.Count];
-                        for (int i = 0; i < senderAddreaa.Count(); i++)
+                        for (int i = 0; i < senderAddreaa.Length; i++)
                         {
                             senderAddreaa[i] = GetAddress(senderAddressArray[i]);
                         }
@@ -150,7 +147,7 @@ namespace JSON.GTA.MsOrderAPI
                     if (senderAddressArray != null)
                     {
                         var senderAddreaa = new Address[senderAddressArray.Count];
-                        for (int i = 0; i < senderAddreaa.Count(); i++)
+                        for (int i = 0; i < senderAddreaa.Length; i++)
                         {
                             senderAddreaa[i] = GetAddress(senderAddressArray[i]);
                         }
@@ -190,7 +187,7 @@ namespace JSON.GTA.MsOrderAPI
                 AddressId = addressArray.Value<long>("addressId"),
                 City = addressArray.Value<string>("city"),
                 Country = addressArray.Value<string>("country"),
-                IsDefault = addressArray.Value<int>("isDefault") == 1 ? true : false,
+                IsDefault = addressArray.Value<int>("isDefault") == 1,
                 Email = addressArray.Value<string>("email"),
                 County = addressArray.Value<string>("county"),
                 Name = addressArray.Value<string>("name"),
@@ -246,12 +243,11 @@ namespace JSON.GTA.MsOrderAPI
             }
             try
             {
-                long id;
                 string resStr = ApiHelper.SmtUploadData(currentShop, apiName, param, 1);
                 JObject jObject = JsonConvert.DeserializeObject(resStr) as JObject;
                 if (IsSuccess(jObject))
                 {
-                    id = jObject["result"].Value<long>("warehouseOrderId");
+                    return jObject["result"].Value<long>("warehouseOrderId");
                 }
                 else
                 {
@@ -259,7 +255,6 @@ namespace JSON.GTA.MsOrderAPI
                     // falls into the same error mapping below.
                     throw new AliApiException(apiName, string.Empty, resStr);
                 }
-                return id;
             }
             catch (AliApiException ex)
             {
@@ -302,7 +297,7 @@ namespace JSON.GTA.MsOrderAPI
         /// Builds the declareProductDTOs array by hand. A null or empty collection gives "[]". The
         /// boolean flags are written as 1 or 0.
         /// </summary>
-        private String GetDeclareProductsJson(ObservableCollection<DeclareProduct> declareProducts)
+        private string GetDeclareProductsJson(ObservableCollection<DeclareProduct> declareProducts)
         {
             if (declareProducts == null || declareProducts.Count == 0)
             {
@@ -417,8 +412,7 @@ namespace JSON.GTA.MsOrderAPI
                             if (tempObj["companyId"] != null) { companyId = long.Parse(tempObj["companyId"].ToString()); }
                             string companyCode = "";
                             if (tempObj["companyCode"] != null) { companyCode = tempObj["companyCode"].ToString(); }
-                            WlbDomesticLogistics item = new WlbDomesticLogistics(companyId, name, companyCode);
-                            tempArray.Add(item);
+                            tempArray.Add(new WlbDomesticLogistics(companyId, name, companyCode));
                         }
                         return tempArray;
                     }
@@ -427,9 +421,7 @@ namespace JSON.GTA.MsOrderAPI
             }
             catch (AliApiException ex)
             {
-                string code = ex.ErrorCode;
-                string err = ex.ErrorMessage;
-                throw new AliApiException(apiName, ex.ErrorCode, err);
+                throw new AliApiException(apiName, ex.ErrorCode, ex.ErrorMessage);
             }
         }
 
@@ -456,9 +448,7 @@ namespace JSON.GTA.MsOrderAPI
             }
             catch (AliApiException ex)
             {
-                string code = ex.ErrorCode;
-                string err = ex.ErrorMessage;
-                throw new AliApiException(apiName, ex.ErrorCode, err);
+                throw new AliApiException(apiName, ex.ErrorCode, ex.ErrorMessage);
             }
         }
 
@@ -488,9 +478,7 @@ namespace JSON.GTA.MsOrderAPI
             }
             catch (AliApiException ex)
             {
-                string code = ex.ErrorCode;
-                string err = ex.ErrorMessage;
-                throw new AliApiException(apiName, ex.ErrorCode, err);
+                throw new AliApiException(apiName, ex.ErrorCode, ex.ErrorMessage);
             }
         }
 

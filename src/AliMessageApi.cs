@@ -261,9 +261,7 @@ namespace JSON.GTA.MsOrderAPI
             catch (AliApiException exception)
             {
                 // Only rethrows under this API name. No code-to-text mapping is done for queries.
-                string errorMessage;
-                errorMessage = exception.ErrorMessage;
-                throw new AliApiException(apiName, exception.ErrorCode, errorMessage);
+                throw new AliApiException(apiName, exception.ErrorCode, exception.ErrorMessage);
             }
         }
 
@@ -287,7 +285,7 @@ namespace JSON.GTA.MsOrderAPI
                     MessageType type;
                     // messageType is matched to the enum ignoring case, so "ORDER" and "order" map
                     // to the same member.
-                    if (Enum.TryParse(resultProperty[i].Value<string>("messageType"), true, out type) == false)
+                    if (!Enum.TryParse(resultProperty[i].Value<string>("messageType"), true, out type))
                     {
                         throw new Exception("无法解析messageType=" + resultProperty[i].Value<string>("messageType"));
                     }
@@ -361,9 +359,7 @@ namespace JSON.GTA.MsOrderAPI
             }
             catch (AliApiException exception)
             {
-                string errorMessage;
-                errorMessage = exception.ErrorMessage;
-                throw new AliApiException(apiName, exception.ErrorCode, errorMessage);
+                throw new AliApiException(apiName, exception.ErrorCode, exception.ErrorMessage);
             }
         }
 
@@ -374,8 +370,7 @@ namespace JSON.GTA.MsOrderAPI
         /// </summary>
         public string UploadTempImage(MsShop currentShop, string imageURL, string imageName)
         {
-            var imageExternName = DefaultImageExtensionName;
-            var apiCallParams = new Dictionary<string, string> { { "srcFileName", imageName + imageExternName } };
+            var apiCallParams = new Dictionary<string, string> { { "srcFileName", imageName + DefaultImageExtensionName } };
             var apiName = "api.uploadTempImage";
             FileType fileType;
             // The image is downloaded once before the loop; the retries reuse these bytes unless
@@ -395,11 +390,10 @@ namespace JSON.GTA.MsOrderAPI
                         // the code mapping below and fails at once instead of being retried.
                         throw new AliApiException(apiName, string.Empty, string.Format("上传图片{0}({1})出现未知错误", imageName, imageURL));
                     }
-                    var resultMessage = (JsonConvert.DeserializeObject(result) as JObject);
+                    var resultMessage = JsonConvert.DeserializeObject(result) as JObject;
                     if (resultMessage.IsSuccess())
                     {
-                        var url = resultMessage.Value<string>("url");
-                        return url;
+                        return resultMessage.Value<string>("url");
                     }
                     throw new AliApiException(apiName, string.Empty, string.Format("上传图片({0})失败，请重试", imageURL));
                 }

@@ -55,9 +55,9 @@ namespace JSON.GTA.MsOrderAPI
                     {
                         throw new UnauthorizedException();
                     }
-                    shop.SRefreshToken = (obj as JObject)["refresh_token"].ToString();
-                    shop.SAccessToken = (obj as JObject)["access_token"].ToString();
-                    shop.SIdentity = (obj as JObject)["resource_owner"].ToString();
+                    shop.SRefreshToken = obj["refresh_token"].ToString();
+                    shop.SAccessToken = obj["access_token"].ToString();
+                    shop.SIdentity = obj["resource_owner"].ToString();
                     return shop;
                 }
             }

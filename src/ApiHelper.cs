@@ -156,8 +156,7 @@ namespace JSON.GTA.MsOrderAPI
                     // read or write.
                     httpWebRequest.ReadWriteTimeout = 5000;
                     httpWebRequest.Timeout = 15000;
-                    var result = GetResponseContent(httpWebRequest);
-                    return result;
+                    return GetResponseContent(httpWebRequest);
                 }
                 catch (UnauthorizedException)
                 {
@@ -294,8 +293,7 @@ namespace JSON.GTA.MsOrderAPI
                     {
                         stream.Write(datas, 0, datas.Length);
                         stream.Close();
-                        var result = GetResponseContent(httpWebRequest);
-                        return result;
+                        return GetResponseContent(httpWebRequest);
                     }
                 }
                 catch (UnauthorizedException)

@@ -32,9 +32,9 @@ namespace JSON.GTA.MsOrderAPI
             DateTime time;
             // Takes only the first 17 characters (yyyyMMddHHmmssfff). The length must be strictly
             // greater than 17, so an input of exactly 17 characters returns null.
-            if (value != null && value.Length > 0x11 && DateTime.TryParseExact(value.Substring(0, 0x11), "yyyyMMddHHmmssfff", null, System.Globalization.DateTimeStyles.None, out time))
+            if (value != null && value.Length > 17 && DateTime.TryParseExact(value.Substring(0, 17), "yyyyMMddHHmmssfff", null, System.Globalization.DateTimeStyles.None, out time))
             {
-                return new DateTime?(time);
+                return time;
             }
             return null;
         }

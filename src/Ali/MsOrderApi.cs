@@ -91,9 +91,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
             }
             catch (AliApiException err)
             {
-                string errorCode = err.ErrorCode;
-                string msg = err.ErrorMessage;
-                throw new AliApiException(apiName, err.ErrorCode, msg);
+                throw new AliApiException(apiName, err.ErrorCode, err.ErrorMessage);
             }
         }
 
@@ -121,13 +119,9 @@ namespace JSON.GTA.MsOrderAPI.Ali
                 orderLists.DetailAddress = ApiHelper.ToValue(jReceiptAddress["detailAddress"], null);
                 orderLists.Address2 = ApiHelper.ToValue(jReceiptAddress["address2"], null);
 
-                string phoneNumber = string.Empty;
-                string phoneArea = string.Empty;
-                string phoneCountry = string.Empty;
-
-                phoneNumber = ApiHelper.ToValue(jReceiptAddress["phoneNumber"], null);
-                phoneArea = ApiHelper.ToValue(jReceiptAddress["phoneArea"], null);
-                phoneCountry = ApiHelper.ToValue(jReceiptAddress["phoneCountry"], null);
+                string phoneNumber = ApiHelper.ToValue(jReceiptAddress["phoneNumber"], null);
+                string phoneArea = ApiHelper.ToValue(jReceiptAddress["phoneArea"], null);
+                string phoneCountry = ApiHelper.ToValue(jReceiptAddress["phoneCountry"], null);
                 // Only the non-blank parts are joined, e.g. "86", "", "12345" gives "86-12345"; if
                 // all are blank Tel stays null.
                 var tel = string.Join("-", new[] { phoneCountry, phoneArea, phoneNumber }.Where(item => !string.IsNullOrWhiteSpace(item)));
@@ -146,8 +140,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
             // of failing the whole detail.
             try
             {
-                string buyerLevel = QueryAccountLevel(currentShop, orderLists.BuyerLoginId);
-                orderLists.BuyerLever = buyerLevel;
+                orderLists.BuyerLever = QueryAccountLevel(currentShop, orderLists.BuyerLoginId);
             }
             catch
             {
@@ -219,7 +212,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
                 oneproduct.LotNum = int.Parse(ApiHelper.ToValue(jproductList[i]["lotNum"], "0"));
                 oneproduct.ProductUnit = ApiHelper.ToValue(jproductList[i]["productUnit"], null);
                 oneproduct.SkuCode = ApiHelper.ToValue(jproductList[i]["skuCode"], null);
-                oneproduct.ProductAttributes = ConverterProductAttribute(ApiHelper.ToValue(jproductList[i]["productAttributes"], null)); ;
+                oneproduct.ProductAttributes = ConverterProductAttribute(ApiHelper.ToValue(jproductList[i]["productAttributes"], null));
                 oneproduct.IssueStatus = IssueStatusConverter(ApiHelper.ToValue(jproductList[i]["issueStatus"], null));
                 oneproduct.FrozenStatus = FrozenStatusConverter(ApiHelper.ToValue(jproductList[i]["frozenStatus"], null));
                 oneproduct.FundStatus = FundStatusConverter(ApiHelper.ToValue(jproductList[i]["fundStatus"], null));
@@ -251,7 +244,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
             // The loan amount is only read when the currency field is itself an object.
             if (jloanInfo["currency"] is JObject)
             {
-                    orderLists.LoanAmount = jloanInfo.Value<double>("amount");;
+                    orderLists.LoanAmount = jloanInfo.Value<double>("amount");
             }
             MsOrderStatus orderStatus;
             if (Enum.TryParse(jObject["orderStatus"].ToString(), out orderStatus))
@@ -286,8 +279,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
                 var list = new List<string>();
                 foreach (var pro in JObject.Parse(productAttribute).Value<JArray>("sku"))
                 {
-                    string pName = string.Empty;
-                    string pValue = string.Empty;
+                    string pValue;
                     if (string.IsNullOrWhiteSpace(pro.Value<string>("selfDefineValue")))
                     {
                         pValue = pro.Value<string>("pValue");
@@ -296,8 +288,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
                     {
                         pValue = pro.Value<string>("selfDefineValue");
                     }
-                    pName = pro.Value<string>("pName");
-                    list.Add(pName + " : " + pValue);
+                    list.Add(pro.Value<string>("pName") + " : " + pValue);
                 }
                 return string.Join(Environment.NewLine, list);
             }
@@ -368,9 +359,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
             }
             catch (AliApiException err)
             {
-                string errorCode = err.ErrorCode;
-                string msg = err.ErrorMessage;
-                throw new AliApiException(apiName, err.ErrorCode, msg);
+                throw new AliApiException(apiName, err.ErrorCode, err.ErrorMessage);
             }
         }
 
@@ -378,7 +367,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
         /// <summary>
         /// Maps one entry of the order list response into the summary row.
         /// </summary>
-        private MsOrderInfo GenListOrderData(Newtonsoft.Json.Linq.JToken jsonOrderObj)
+        private MsOrderInfo GenListOrderData(JToken jsonOrderObj)
         {
             var msOrderInfo = new MsOrderInfo();
 
@@ -386,7 +375,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
             var escrowFee = jsonOrderObj.Value<JObject>("escrowFee");
             if (escrowFee != null)
             {
-                msOrderInfo.EscrowFee = (double)escrowFee.Value<float>("amount");
+                msOrderInfo.EscrowFee = escrowFee.Value<float>("amount");
             }
             var loanAmount = jsonOrderObj.Value<JObject>("loanAmount");
             if (loanAmount != null)
@@ -474,9 +463,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
             }
             catch (AliApiException err)
             {
-                string errorCode = err.ErrorCode;
-                string msg = err.ErrorMessage;
-                throw new AliApiException(apiName, err.ErrorCode, msg);
+                throw new AliApiException(apiName, err.ErrorCode, err.ErrorMessage);
             }
         }
         
@@ -517,9 +504,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
             }
             catch (AliApiException err)
             {
-                string errorCode = err.ErrorCode;
-                string msg = err.ErrorMessage;
-                throw new AliApiException(apiName, err.ErrorCode, msg);
+                throw new AliApiException(apiName, err.ErrorCode, err.ErrorMessage);
             }
         }
         private LogisticsTrackingResult GetLogisticsResult(JToken jToken)
