@@ -120,38 +120,38 @@ namespace JSON.GTA.MsOrderAPI
                     var senderAddressArray = JArray.Parse(jObject["senderSellerAddressesList"].ToString());
                     if (senderAddressArray != null)
                     {
-                        var senderAddreaa = new Address[senderAddressArray.Count];
-                        for (int i = 0; i < senderAddreaa.Length; i++)
+                        var senderAddresses = new Address[senderAddressArray.Count];
+                        for (int i = 0; i < senderAddresses.Length; i++)
                         {
-                            senderAddreaa[i] = GetAddress(senderAddressArray[i]);
+                            senderAddresses[i] = GetAddress(senderAddressArray[i]);
                         }
-                        result.SenderAddreaa = senderAddreaa;
+                        result.SenderAddreaa = senderAddresses;
                     }
                 }
                 if (jObject["pickupSellerAddressesList"] != null)
                 {
-                    var senderAddressArray = JArray.Parse(jObject["pickupSellerAddressesList"].ToString());
-                    if (senderAddressArray != null)
+                    var pickupAddressArray = JArray.Parse(jObject["pickupSellerAddressesList"].ToString());
+                    if (pickupAddressArray != null)
                     {
-                        var senderAddreaa = new Address[senderAddressArray.Count];
-                        for (int i = 0; i < senderAddreaa.Length; i++)
+                        var pickupAddresses = new Address[pickupAddressArray.Count];
+                        for (int i = 0; i < pickupAddresses.Length; i++)
                         {
-                            senderAddreaa[i] = GetAddress(senderAddressArray[i]);
+                            pickupAddresses[i] = GetAddress(pickupAddressArray[i]);
                         }
-                        result.PickUpAddress = senderAddreaa;
+                        result.PickUpAddress = pickupAddresses;
                     }
                 }
                 if (jObject["refundSellerAddressesList"] != null)
                 {
-                    var senderAddressArray = JArray.Parse(jObject["refundSellerAddressesList"].ToString());
-                    if (senderAddressArray != null)
+                    var refundAddressArray = JArray.Parse(jObject["refundSellerAddressesList"].ToString());
+                    if (refundAddressArray != null)
                     {
-                        var senderAddreaa = new Address[senderAddressArray.Count];
-                        for (int i = 0; i < senderAddreaa.Length; i++)
+                        var refundAddresses = new Address[refundAddressArray.Count];
+                        for (int i = 0; i < refundAddresses.Length; i++)
                         {
-                            senderAddreaa[i] = GetAddress(senderAddressArray[i]);
+                            refundAddresses[i] = GetAddress(refundAddressArray[i]);
                         }
-                        result.RefundAddress = senderAddreaa;
+                        result.RefundAddress = refundAddresses;
                     }
                 }
                 return result;
@@ -176,23 +176,23 @@ namespace JSON.GTA.MsOrderAPI
         /// Maps one address object from the response. A missing "isDefault" reads as 0, so the
         /// address is not treated as the default.
         /// </summary>
-        Address GetAddress(JToken addressArray)
+        Address GetAddress(JToken jAddress)
         {
             return new Address
             {
-                StreetAddress = addressArray.Value<string>("streetAddress"),
-                Phone = addressArray.Value<string>("phone"),
-                Postcode = addressArray.Value<string>("postcode"),
-                TrademanageId = addressArray.Value<string>("trademanageId"),
-                AddressId = addressArray.Value<long>("addressId"),
-                City = addressArray.Value<string>("city"),
-                Country = addressArray.Value<string>("country"),
-                IsDefault = addressArray.Value<int>("isDefault") == 1,
-                Email = addressArray.Value<string>("email"),
-                County = addressArray.Value<string>("county"),
-                Name = addressArray.Value<string>("name"),
-                Province = addressArray.Value<string>("province"),
-                IsNeedToUpdate = addressArray.Value<bool>("isNeedToUpdate"),
+                StreetAddress = jAddress.Value<string>("streetAddress"),
+                Phone = jAddress.Value<string>("phone"),
+                Postcode = jAddress.Value<string>("postcode"),
+                TrademanageId = jAddress.Value<string>("trademanageId"),
+                AddressId = jAddress.Value<long>("addressId"),
+                City = jAddress.Value<string>("city"),
+                Country = jAddress.Value<string>("country"),
+                IsDefault = jAddress.Value<int>("isDefault") == 1,
+                Email = jAddress.Value<string>("email"),
+                County = jAddress.Value<string>("county"),
+                Name = jAddress.Value<string>("name"),
+                Province = jAddress.Value<string>("province"),
+                IsNeedToUpdate = jAddress.Value<bool>("isNeedToUpdate"),
             };
         }
 

@@ -26,7 +26,7 @@ namespace JSON.GTA.MsOrderAPI
         /// This culture is used to parse the timestamps from the service in the Beijing-time
         /// format.
         /// </summary>
-        static readonly CultureInfo currentCulture = new CultureInfo("zh-CN", true);
+        static readonly CultureInfo chineseCulture = new CultureInfo("zh-CN", true);
         private static readonly DateTime startDate = new DateTime(1970, 1, 1);
 
         /// <summary>
@@ -428,7 +428,7 @@ namespace JSON.GTA.MsOrderAPI
             DateTime result;
             // Expects a value such as "20240101120000000+0800". Any other shape gives null instead
             // of throwing.
-            if (!string.IsNullOrWhiteSpace(dateString) && DateTime.TryParseExact(dateString, DateTimeFormatForBeijing, currentCulture, DateTimeStyles.None, out result))
+            if (!string.IsNullOrWhiteSpace(dateString) && DateTime.TryParseExact(dateString, DateTimeFormatForBeijing, chineseCulture, DateTimeStyles.None, out result))
             {
                 return result;
             }

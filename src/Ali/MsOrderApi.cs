@@ -87,7 +87,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
                string strDate = result["gmtCreate"].ToString().Substring(0, 17);
                 var gmtCreate = DateTime.ParseExact(strDate, "yyyyMMddHHmmssfff", null);
 
-                return GenOrderInfo(currentShop,result);
+                return GenOrderDetail(currentShop,result);
             }
             catch (AliApiException err)
             {
@@ -100,24 +100,24 @@ namespace JSON.GTA.MsOrderAPI.Ali
         /// orderAmount, initOderAmount, childOrderList and loanInfo are read without null checks,
         /// so a response missing any of them throws.
         /// </summary>
-        private MsOrderDetail GenOrderInfo(MsShop currentShop,JObject jObject)
+        private MsOrderDetail GenOrderDetail(MsShop currentShop,JObject jObject)
         {
 
             //获取订单
-            MsOrderDetail orderLists = new MsOrderDetail();
-            orderLists.OrderId = jObject["id"].ToString();
+            MsOrderDetail orderDetail = new MsOrderDetail();
+            orderDetail.OrderId = jObject["id"].ToString();
 
             //获取收货地址
             var jReceiptAddress = jObject["receiptAddress"] as JObject;
             // An empty address object leaves all address and contact fields null.
             if (jReceiptAddress.Count != 0)
             {
-                orderLists.Zip = ApiHelper.ToValue(jReceiptAddress["zip"], null);
-                orderLists.Province = ApiHelper.ToValue(jReceiptAddress["province"], null);
-                orderLists.Country = ApiHelper.ToValue(jReceiptAddress["country"], null);
-                orderLists.City = ApiHelper.ToValue(jReceiptAddress["city"], null);
-                orderLists.DetailAddress = ApiHelper.ToValue(jReceiptAddress["detailAddress"], null);
-                orderLists.Address2 = ApiHelper.ToValue(jReceiptAddress["address2"], null);
+                orderDetail.Zip = ApiHelper.ToValue(jReceiptAddress["zip"], null);
+                orderDetail.Province = ApiHelper.ToValue(jReceiptAddress["province"], null);
+                orderDetail.Country = ApiHelper.ToValue(jReceiptAddress["country"], null);
+                orderDetail.City = ApiHelper.ToValue(jReceiptAddress["city"], null);
+                orderDetail.DetailAddress = ApiHelper.ToValue(jReceiptAddress["detailAddress"], null);
+                orderDetail.Address2 = ApiHelper.ToValue(jReceiptAddress["address2"], null);
 
                 string phoneNumber = ApiHelper.ToValue(jReceiptAddress["phoneNumber"], null);
                 string phoneArea = ApiHelper.ToValue(jReceiptAddress["phoneArea"], null);
@@ -125,22 +125,22 @@ namespace JSON.GTA.MsOrderAPI.Ali
                 // Only the non-blank parts are joined, e.g. "86", "", "12345" gives "86-12345"; if
                 // all are blank Tel stays null.
                 var tel = string.Join("-", new[] { phoneCountry, phoneArea, phoneNumber }.Where(item => !string.IsNullOrWhiteSpace(item)));
-                orderLists.Tel = string.IsNullOrWhiteSpace(tel) ? null : tel;
-                orderLists.MobileNo = ApiHelper.ToValue(jReceiptAddress["mobileNo"], null);
-                orderLists.ContactPerson = ApiHelper.ToValue(jReceiptAddress["contactPerson"], null);
+                orderDetail.Tel = string.IsNullOrWhiteSpace(tel) ? null : tel;
+                orderDetail.MobileNo = ApiHelper.ToValue(jReceiptAddress["mobileNo"], null);
+                orderDetail.ContactPerson = ApiHelper.ToValue(jReceiptAddress["contactPerson"], null);
             }
             //获取买家信息
             var buyerInfo = jObject["buyerInfo"] as JObject;
             // A missing first or last name leaves a stray space, e.g. " Smith".
-            orderLists.BuyerName = ApiHelper.ToValue(buyerInfo["firstName"], null) + " " + ApiHelper.ToValue(buyerInfo["lastName"], null);
-            orderLists.BuyerLoginId = ApiHelper.ToValue(buyerInfo["loginId"], null);
-            orderLists.BuyerEmail = ApiHelper.ToValue(buyerInfo["email"], null);
-            orderLists.BuyerCountry = ApiHelper.ToValue(buyerInfo["country"], null);
+            orderDetail.BuyerName = ApiHelper.ToValue(buyerInfo["firstName"], null) + " " + ApiHelper.ToValue(buyerInfo["lastName"], null);
+            orderDetail.BuyerLoginId = ApiHelper.ToValue(buyerInfo["loginId"], null);
+            orderDetail.BuyerEmail = ApiHelper.ToValue(buyerInfo["email"], null);
+            orderDetail.BuyerCountry = ApiHelper.ToValue(buyerInfo["country"], null);
             // The buyer level is optional: any failure of the extra call leaves it unset instead
             // of failing the whole detail.
             try
             {
-                orderLists.BuyerLever = QueryAccountLevel(currentShop, orderLists.BuyerLoginId);
+                orderDetail.BuyerLever = QueryAccountLevel(currentShop, orderDetail.BuyerLoginId);
             }
             catch
             {
@@ -150,16 +150,16 @@ namespace JSON.GTA.MsOrderAPI.Ali
             if (jObject["gmtTradeEnd"] != null)
             {
                 string tradeEndTime = jObject["gmtTradeEnd"].ToString().Substring(0, 17);
-                orderLists.TradeEndTime = DateTime.ParseExact(tradeEndTime, "yyyyMMddHHmmssfff", null);
+                orderDetail.TradeEndTime = DateTime.ParseExact(tradeEndTime, "yyyyMMddHHmmssfff", null);
             }
 
             //物流状态
-            orderLists.LogisticsStatus = LogisticsStatusConverter((jObject.Value<string>("logisticsStatus")));
+            orderDetail.LogisticsStatus = LogisticsStatusConverter((jObject.Value<string>("logisticsStatus")));
             
             //物流费用
             var jlogisticsAmount = jObject["logisticsAmount"] as JObject;
             // Amounts are read in the invariant number format; a missing amount counts as 0.
-            orderLists.LogisticsAmount = jlogisticsAmount.Value<double>("amount");
+            orderDetail.LogisticsAmount = jlogisticsAmount.Value<double>("amount");
             
             if (jObject["logisticInfoList"] != null)
             {
@@ -186,22 +186,22 @@ namespace JSON.GTA.MsOrderAPI.Ali
 
                     logisticsInfos.Add(singLogistics);
                 }
-                orderLists.LogisticsInfos = logisticsInfos.ToArray();
+                orderDetail.LogisticsInfos = logisticsInfos.ToArray();
             }
 
             //订单冻结状态
-            orderLists.FrozenStatus = FrozenStatusConverter(jObject.Value<string>("frozenStatus"));
+            orderDetail.FrozenStatus = FrozenStatusConverter(jObject.Value<string>("frozenStatus"));
 
             //订单纠纷状态
-            orderLists.IssueStatus = IssueStatusConverter(jObject.Value<string>("issueStatus"));
+            orderDetail.IssueStatus = IssueStatusConverter(jObject.Value<string>("issueStatus"));
 
             //订单总金额
             var jorderAmount = jObject["orderAmount"] as JObject;
-            orderLists.OrderAmount = jorderAmount.Value<double>("amount");
+            orderDetail.OrderAmount = jorderAmount.Value<double>("amount");
 
             //初始的订单总金额
             var jinitOderAmount = jObject["initOderAmount"] as JObject;
-            orderLists.InitOrderAmount = jinitOderAmount.Value<double>("amount");
+            orderDetail.InitOrderAmount = jinitOderAmount.Value<double>("amount");
 
             List<MsOrderProductInfo> productList = new List<MsOrderProductInfo>();
             var jproductList = jObject["childOrderList"] as JArray;
@@ -236,36 +236,36 @@ namespace JSON.GTA.MsOrderAPI.Ali
 
                 productList.Add(oneproduct);
             }
-            orderLists.OrderProducts = productList.ToArray();
-            orderLists.CreteTime = DateTime.ParseExact(jObject["gmtCreate"].ToString().Substring(0, 17), "yyyyMMddHHmmssfff", null);
-            orderLists.OperatorLoginId = ApiHelper.ToValue(jObject["sellerOperatorLoginId"], null);
+            orderDetail.OrderProducts = productList.ToArray();
+            orderDetail.CreteTime = DateTime.ParseExact(jObject["gmtCreate"].ToString().Substring(0, 17), "yyyyMMddHHmmssfff", null);
+            orderDetail.OperatorLoginId = ApiHelper.ToValue(jObject["sellerOperatorLoginId"], null);
             //获取贷款金额
             var jloanInfo = jObject["loanInfo"] as JObject;
             // The loan amount is only read when the currency field is itself an object.
             if (jloanInfo["currency"] is JObject)
             {
-                    orderLists.LoanAmount = jloanInfo.Value<double>("amount");
+                    orderDetail.LoanAmount = jloanInfo.Value<double>("amount");
             }
             MsOrderStatus orderStatus;
             if (Enum.TryParse(jObject["orderStatus"].ToString(), out orderStatus))
             {
-                orderLists.OrderStatus = orderStatus;
+                orderDetail.OrderStatus = orderStatus;
             }
-            orderLists.LoanStatus = ApiHelper.ToValue(jObject["loanStatus"], null);
+            orderDetail.LoanStatus = ApiHelper.ToValue(jObject["loanStatus"], null);
             // Value<JObject> returns null for a missing refundInfo, so RefundStatus then stays
             // unset.
             var jrefundInfo = jObject.Value<JObject>("refundInfo");
             if (jrefundInfo != null)
             {
-                orderLists.RefundStatus = FundStatusConverter(jrefundInfo.Value<string>("refundStatus"));
+                orderDetail.RefundStatus = FundStatusConverter(jrefundInfo.Value<string>("refundStatus"));
             }
             string payTime = jObject.Value<string>("gmtPaySuccess");
             if (!string.IsNullOrWhiteSpace(payTime))
             {
-                orderLists.PayTime = DateTime.ParseExact(payTime.Substring(0, 17), "yyyyMMddHHmmssfff", null);
+                orderDetail.PayTime = DateTime.ParseExact(payTime.Substring(0, 17), "yyyyMMddHHmmssfff", null);
             }
-            orderLists.FundStatus = FundStatusConverter(jObject.Value<string>("fundStatus")); 
-            return orderLists;
+            orderDetail.FundStatus = FundStatusConverter(jObject.Value<string>("fundStatus")); 
+            return orderDetail;
         }
 
         /// <summary>
