@@ -401,20 +401,20 @@ namespace JSON.GTA.MsOrderAPI
                     JObject jObject = JsonConvert.DeserializeObject(resStr) as JObject;
                     if (CommonData.IsSuccess(jObject))
                     {
-                        List<WlbDomesticLogistics> tempArray = new List<WlbDomesticLogistics>();
+                        List<WlbDomesticLogistics> companies = new List<WlbDomesticLogistics>();
 
-                        foreach (JToken tempObj in JsonConvert.DeserializeObject<JArray>(jObject["result"].ToString()))
+                        foreach (JToken jCompany in JsonConvert.DeserializeObject<JArray>(jObject["result"].ToString()))
                         {
                             string name = "";
-                            if (tempObj["name"] != null) { name = tempObj["name"].ToString(); }
+                            if (jCompany["name"] != null) { name = jCompany["name"].ToString(); }
                             long companyId = 0;
                             // The companyId field must parse as a long. A missing field gives 0.
-                            if (tempObj["companyId"] != null) { companyId = long.Parse(tempObj["companyId"].ToString()); }
+                            if (jCompany["companyId"] != null) { companyId = long.Parse(jCompany["companyId"].ToString()); }
                             string companyCode = "";
-                            if (tempObj["companyCode"] != null) { companyCode = tempObj["companyCode"].ToString(); }
-                            tempArray.Add(new WlbDomesticLogistics(companyId, name, companyCode));
+                            if (jCompany["companyCode"] != null) { companyCode = jCompany["companyCode"].ToString(); }
+                            companies.Add(new WlbDomesticLogistics(companyId, name, companyCode));
                         }
-                        return tempArray;
+                        return companies;
                     }
                 }
                 throw new AliApiException(apiName, string.Empty, resStr);
@@ -466,10 +466,10 @@ namespace JSON.GTA.MsOrderAPI
                 JObject jObject = JsonConvert.DeserializeObject(resStr) as JObject;
                 if (CommonData.IsSuccess(jObject))
                 {
-                    JArray tempArray = jObject.Value<JArray>("result");
-                    if (tempArray != null)
+                    JArray resultArray = jObject.Value<JArray>("result");
+                    if (resultArray != null)
                     {
-                        return tempArray.ToArray();
+                        return resultArray.ToArray();
                     }
                 }
                 // Null means either a failed response or a missing "result" array. An empty array

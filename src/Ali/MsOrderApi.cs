@@ -164,27 +164,27 @@ namespace JSON.GTA.MsOrderAPI.Ali
             if (jObject["logisticInfoList"] != null)
             {
                 List<MsLogisticsinfo> logisticsInfos = new List<MsLogisticsinfo>();
-                var jLogostics = jObject["logisticInfoList"] as JArray;
-                for (int i = 0; i < jLogostics.Count; i++)
+                var jLogisticsList = jObject["logisticInfoList"] as JArray;
+                for (int i = 0; i < jLogisticsList.Count; i++)
                 {
-                    var onelogo = jLogostics[i];
-                    MsLogisticsinfo singLogistics = new MsLogisticsinfo();
-                    singLogistics.LogisticsTypeCode = ApiHelper.ToValue(onelogo["logisticsTypeCode"], null);
-                    singLogistics.LogisticsServiceName = ApiHelper.ToValue(onelogo["logisticsServiceName"], null);
-                    singLogistics.LogisticsNo = ApiHelper.ToValue(onelogo["logisticsNo"], null);
-                    if (onelogo["gmtSend"] != null)
+                    var jLogistics = jLogisticsList[i];
+                    MsLogisticsinfo logisticsInfo = new MsLogisticsinfo();
+                    logisticsInfo.LogisticsTypeCode = ApiHelper.ToValue(jLogistics["logisticsTypeCode"], null);
+                    logisticsInfo.LogisticsServiceName = ApiHelper.ToValue(jLogistics["logisticsServiceName"], null);
+                    logisticsInfo.LogisticsNo = ApiHelper.ToValue(jLogistics["logisticsNo"], null);
+                    if (jLogistics["gmtSend"] != null)
                     {
-                        string gmtSend = onelogo["gmtSend"].ToString().Substring(0, 17);
-                        singLogistics.SendTime = DateTime.ParseExact(gmtSend, "yyyyMMddHHmmssfff", null);
+                        string gmtSend = jLogistics["gmtSend"].ToString().Substring(0, 17);
+                        logisticsInfo.SendTime = DateTime.ParseExact(gmtSend, "yyyyMMddHHmmssfff", null);
                     }
-                    singLogistics.ReceiveStatus = ReceiveStatusConverter(ApiHelper.ToValue(onelogo["receiveStatus"], null));
-                    if (onelogo["gmtReceived"] != null)
+                    logisticsInfo.ReceiveStatus = ReceiveStatusConverter(ApiHelper.ToValue(jLogistics["receiveStatus"], null));
+                    if (jLogistics["gmtReceived"] != null)
                     {
-                        string gmtReceived = onelogo["gmtReceived"].ToString().Substring(0, 17);
-                        singLogistics.ReceivedTime = DateTime.ParseExact(gmtReceived, "yyyyMMddHHmmssfff", null);
+                        string gmtReceived = jLogistics["gmtReceived"].ToString().Substring(0, 17);
+                        logisticsInfo.ReceivedTime = DateTime.ParseExact(gmtReceived, "yyyyMMddHHmmssfff", null);
                     }
 
-                    logisticsInfos.Add(singLogistics);
+                    logisticsInfos.Add(logisticsInfo);
                 }
                 orderDetail.LogisticsInfos = logisticsInfos.ToArray();
             }
