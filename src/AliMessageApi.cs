@@ -280,7 +280,7 @@ namespace JSON.GTA.MsOrderAPI
                 for (int i = 0; i < resultProperty.Count; i++)
                 {
                     var id = resultProperty[i].Value<long>("id");
-                    var time = ApiHelper.ConverToDateTime(resultProperty[i].Value<long>("gmtCreate"));
+                    var time = ApiHelper.ConvertToDateTime(resultProperty[i].Value<long>("gmtCreate"));
                     var senderName = resultProperty[i].Value<string>("senderName");
                     MessageType type;
                     // messageType is matched to the enum ignoring case, so "ORDER" and "order" map
@@ -311,17 +311,17 @@ namespace JSON.GTA.MsOrderAPI
                         filePaths = null;
                     }
 
-                    var sumary = resultProperty[i].Value<JToken>("summary");
+                    var summary = resultProperty[i].Value<JToken>("summary");
                     MsgSummary messageSummary;
                     // summary is also optional and becomes null when absent.
-                    if (sumary != null)
+                    if (summary != null)
                     {
-                        var productName = sumary.Value<string>("productName");
-                        var productImageUrl = sumary.Value<string>("productImageUrl");
-                        var productDetailUrl = sumary.Value<string>("productDetailUrl");
-                        var orderUrl = sumary.Value<string>("orderUrl");
-                        var summarySenderName = sumary.Value<string>("senderName");
-                        var receiverName = sumary.Value<string>("receiverName");
+                        var productName = summary.Value<string>("productName");
+                        var productImageUrl = summary.Value<string>("productImageUrl");
+                        var productDetailUrl = summary.Value<string>("productDetailUrl");
+                        var orderUrl = summary.Value<string>("orderUrl");
+                        var summarySenderName = summary.Value<string>("senderName");
+                        var receiverName = summary.Value<string>("receiverName");
                         messageSummary = new MsgSummary(productName, productImageUrl, productDetailUrl, orderUrl, summarySenderName, receiverName);
                     }
                     else

@@ -21,11 +21,11 @@ namespace JSON.GTA.MsOrderAPI
 
         public void OpenAuthorizeUrl()
         {
-            var parmaters = string.Format("client_id={0}&site=aliexpress&redirect_uri={1}&state=json",
+            var parameters = string.Format("client_id={0}&site=aliexpress&redirect_uri={1}&state=json",
                 CLIENT_ID, ApiHelper.CallBackUrl);
             // The signature is computed over the same parameter string that goes into the query,
             // so both must keep the same keys and order.
-            var url= "http://authhz.alibaba.com/auth/authorize.htm?" + parmaters + string.Format("&_aop_signature={0}", ApiHelper.GetSignatur(parmaters, null));
+            var url= "http://authhz.alibaba.com/auth/authorize.htm?" + parameters + string.Format("&_aop_signature={0}", ApiHelper.GetSignatur(parameters, null));
             JSON.GTA.Utilities.WebUtility.OpenUrl(url);
         }
 

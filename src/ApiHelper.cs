@@ -423,7 +423,7 @@ namespace JSON.GTA.MsOrderAPI
         /// <summary>
         /// 把字符串转换成北京时间如果转换不成功返回null
         /// </summary>
-        internal static DateTime? ConverToBeijingTime(string dateString)
+        internal static DateTime? ConvertToBeijingTime(string dateString)
         {
             DateTime result;
             // Expects a value such as "20240101120000000+0800". Any other shape gives null instead
@@ -450,7 +450,7 @@ namespace JSON.GTA.MsOrderAPI
             return null;
         }
 
-        internal static DateTime ConverToDateTime(long value)
+        internal static DateTime ConvertToDateTime(long value)
         {
             // The value is read as milliseconds since 1970-01-01. For example, 86400000 gives
             // 1970-01-02 00:00, with DateTimeKind left unspecified.

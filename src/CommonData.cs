@@ -27,7 +27,7 @@ namespace JSON.GTA.MsOrderAPI
             return HttpUtility.JavaScriptStringEncode(value).Replace("\u00A0", " ").Replace("&", "\\u0026");
         }
 
-        internal static DateTime? ParesDateTime(string value)
+        internal static DateTime? ParseDateTime(string value)
         {
             DateTime time;
             // Takes only the first 17 characters (yyyyMMddHHmmssfff). The length must be strictly

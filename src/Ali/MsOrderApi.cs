@@ -416,7 +416,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
             {
                 msOrderInfo.SendGoodTime = DateTime.ParseExact(jsonOrderObj["gmtSendGoodsTime"].ToString().Substring(0, 17), "yyyyMMddHHmmssfff", null);
             }
-            var proudcts = new List<MsOrderProductSimple>();
+            var products = new List<MsOrderProductSimple>();
             if (jsonOrderObj["productList"] != null)
             {
                 foreach (var item in jsonOrderObj["productList"] as JArray)
@@ -427,10 +427,10 @@ namespace JSON.GTA.MsOrderAPI.Ali
                     product.PorudctId = item["productId"].ToString();
                     product.ProductImageUrl = item["productImgUrl"].ToString();
                     product.ProductUrl = item["productSnapUrl"].ToString();
-                    proudcts.Add(product);
+                    products.Add(product);
                 }
             }
-            msOrderInfo.Proudcts = proudcts.ToArray();
+            msOrderInfo.Proudcts = products.ToArray();
             return msOrderInfo;
         }
 
@@ -510,7 +510,7 @@ namespace JSON.GTA.MsOrderAPI.Ali
         private LogisticsTrackingResult GetLogisticsResult(JToken jToken)
         {
             string eventDesc = jToken.Value<string>("eventDesc");
-            DateTime? gmtEvent = ApiHelper.ConverToBeijingTime(jToken.Value<string>("eventDate"));
+            DateTime? gmtEvent = ApiHelper.ConvertToBeijingTime(jToken.Value<string>("eventDate"));
             string currStatus = jToken.Value<string>("status");
             LogisticsTrackingStatus trackingStatus = LogisticsTrackingStatus.在途中;
             // An event counts as delivered when either its status or its description is
@@ -529,9 +529,9 @@ namespace JSON.GTA.MsOrderAPI.Ali
         /// The converters below map marketplace status codes to display text; null or unknown codes
         /// give "未知".
         /// </summary>
-        private string FrozenStatusConverter(string forzenStatus)
+        private string FrozenStatusConverter(string frozenStatus)
         {
-            switch (forzenStatus)
+            switch (frozenStatus)
             {
                 case "NO_FROZEN":
                     return "无冻结";
